@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using CylaRio.Domain;
+using TAPI3Lib;
+
+namespace CylaRio.TAPI
+{
+    public class TapiClient
+    {
+        private static readonly object classLock = new object();
+        private TAPIClass tapi = null;
+        private ITAddress line = null;
+        private int cn = 0;
+        private PbxCallEventHandler CallEvent;
+
+        public TapiClient()
+        {
+            tapi = new TAPIClass();
+            tapi.Initialize();
+        }
+
+        public void Close()
+        {
+            line = null;
+
+            if (cn != 0) 
+            {
+                tapi.UnregisterNotifications(cn);
+                cn = 0;
+            }
+        }
+
+        private void HandleTapiEvent(TAPI_EVENT tapiEvent, object pEvent)
+        {
+            switch (tapiEvent)
+            {
+                case TAPI_EVENT.TE_CALLSTATE:
+                    ITCallStateEvent e = pEvent as ITCallStateEvent;
+
+                    string callId = e.Call.get_CallInfoLong(CALLINFO_LONG.CIL_CALLID).ToString();
+                    string caller = e.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLERIDNUMBER);
+                    string callerName = e.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLERIDNAME);
+                    string calledName = e.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLEDIDNAME);
+                    string called = e.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLEDIDNUMBER);
+                    
+                    switch (e.Call.CallState.ToString())
+                    {
+                        case "CS_OFFERING":
+                            CallEvent.Invoke(this, new CallEvent(callId, CallEventState.Ringing.ToString(), DateTime.Now, called, calledName, caller, callerName));
+                            break;
+                        case "CS_INPROGRESS":
+                            CallEvent.Invoke(this, new CallEvent(callId, CallEventState.Alerting.ToString(), DateTime.Now, called, calledName, caller, callerName));
+                            break;
+                        case "CS_CONNECTED":
+                            CallEvent.Invoke(this, new CallEvent(callId, CallEventState.Connected.ToString(), DateTime.Now, called, calledName, caller, callerName));
+                            break;
+                        case "CS_DISCONNECTED":
+                            CallEvent.Invoke(this, new CallEvent(callId, CallEventState.Disconnected.ToString(), DateTime.Now, called, calledName, caller, callerName));
+                            break;
+                        default:
+                            break;
+                    }
+                    break;
+                case TAPI_EVENT.TE_CALLINFOCHANGE:
+                    ITCallInfoChangeEvent eChange = pEvent as ITCallInfoChangeEvent;
+                    string cid = eChange.Call.get_CallInfoLong(CALLINFO_LONG.CIL_CALLID).ToString();
+
+                    string call = eChange.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLERIDNUMBER);
+                    string callName = eChange.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLERIDNAME);
+                    string drop = eChange.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLEDIDNAME);
+                    string dropName = eChange.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLEDIDNUMBER);
+
+                    if ("CS_CONNECTED".Equals(eChange.Call.CallState.ToString()))
+                    {
+                        CallEvent.Invoke(this, new CallEvent(cid, CallEventState.Connected.ToString(), DateTime.Now, dropName, drop, call, callName));
+                    }
+                    break;
+            }
+        }
+
+        public void Dial(string number)
+        {
+            if (line == null) return;
+
+            ITBasicCallControl b = (ITBasicCallControl) line.CreateCall(number, 1, 8);
+            b.Connect(false);
+        }
+
+        public void Drop()
+        {
+        }
+
+        public List<string> GetLines()
+        {
+            List<string> liness = new List<string>();
+            foreach (ITAddress lineDevice in (tapi.Addresses as ITCollection))
+            {
+                liness.Add(lineDevice.AddressName);
+            }
+
+            return liness;
+        }
+
+        public void SetLine(string address)
+        {
+            if (line != null)
+            {
+                line = null;
+                if (cn != 0)
+                {
+                    tapi.UnregisterNotifications(cn);
+                }
+            }
+
+            foreach (ITAddress lineDevice in (tapi.Addresses as ITCollection))
+            {
+                if (lineDevice.AddressName.Equals(address))
+                {
+                    line = lineDevice;
+                    break;
+                }
+            }
+
+            if (line != null)
+            {
+                cn = tapi.RegisterCallNotifications(line, true, true, 8, 2);
+            }
+        }
+
+        public void AddCallEventHandler(PbxCallEventHandler handler)
+        {
+            CallEvent = handler;
+        }
+    }
+}
