@@ -56,12 +56,16 @@ namespace CylaRio.Tests
         }
 
         [Fact]
-        public void DialReportsAlertingWithTheNumber()
+        public void DialReportsAlertingAndDropDisconnectsThatCall()
         {
             new TapiLine("Dial 1");
             Open("Dial 1");
+            controller.Drop(null);
+            Assert.Empty(events);
             controller.Dial("5550199", null);
-            Assert.Equal(("Alerting", "5550199"), (events.Single().State, events.Single().Called));
+            controller.Drop(null);
+            Assert.Equal(new[] { "Alerting", "Disconnected" }, events.Select(callEvent => callEvent.State));
+            Assert.All(events, callEvent => Assert.Equal((events[0].CallId, "5550199"), (callEvent.CallId, callEvent.Called)));
         }
 
         [Fact]

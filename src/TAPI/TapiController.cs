@@ -37,6 +37,7 @@ namespace CylaRio.TAPI
 
         public void Drop(string callId)
         {
+            tapiClient.Drop();
         }
 
         public void AddCallEventHandler(PbxCallEventHandler handler)
