@@ -69,6 +69,18 @@ namespace CylaRio.Tests
         }
 
         [Fact]
+        public void AConnectionOpenedAgainReportsEachCallOnce()
+        {
+            new TapiLine("Reopen 1");
+            TapiLine line = new TapiLine("Reopen 2");
+            Open("Reopen 1");
+            controller.CloseConnection();
+            Open("Reopen 2");
+            line.Ring("5550100", "Ann");
+            Assert.Single(events);
+        }
+
+        [Fact]
         public void DialOnALineThatNoDeviceHasReportsNothing()
         {
             Open("No such line");

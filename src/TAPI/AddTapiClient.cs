@@ -79,6 +79,14 @@ namespace CylaRio.TAPI
 
         public void Close()
         {
+            TapiApp.CallInfo -= CallInfoChanged;
+            TapiApp.LineClosed -= OnLineClosed;
+            TapiApp.LineRemoved -= OnLineClosed;
+            TapiApp.IncomingCall -= OnIncomingCall;
+            TapiApp.CallConnected -= OnCallConnected;
+            TapiApp.CallDisconnected -= OnCallDisconnected;
+            TapiApp.OutgoingCall -= OnOutgoingCall;
+
             if (line != null)
             {
                 line.Close();
