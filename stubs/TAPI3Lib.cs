@@ -1,11 +1,9 @@
 // Stand-in for TAPI3Lib, the COM interop of Windows' TAPI 3, which can't be had here: only the members that
 // TapiClient calls, and the line device's side (a new ITAddress, Ring, Answer, put_CallInfoString).
-using System;
 using System.Collections.Generic;
 
 namespace TAPI3Lib
 {
-    [Flags]
     public enum TAPI_EVENT
     {
         TE_CALLSTATE = 1,
@@ -152,7 +150,7 @@ namespace TAPI3Lib
         public void put_CallInfoString(CALLINFO_STRING callInfo, string value)
         {
             info[callInfo] = value;
-            address.Report(TAPI_EVENT.TE_CALLINFOCHANGE, new ITCallInfoChangeEvent(this));
+            address.Report(TAPI_EVENT.TE_CALLINFOCHANGE, new ITCallInfoChangeEvent { Call = this });
         }
 
         public void Connect(bool sync)
@@ -173,28 +171,18 @@ namespace TAPI3Lib
         internal ITCallInfo Change(CALL_STATE state)
         {
             CallState = state;
-            address.Report(TAPI_EVENT.TE_CALLSTATE, new ITCallStateEvent(this));
+            address.Report(TAPI_EVENT.TE_CALLSTATE, new ITCallStateEvent { Call = this });
             return this;
         }
     }
 
     public class ITCallStateEvent
     {
-        public ITCallStateEvent(ITCallInfo call)
-        {
-            Call = call;
-        }
-
-        public ITCallInfo Call { get; }
+        public ITCallInfo Call { get; internal set; }
     }
 
     public class ITCallInfoChangeEvent
     {
-        public ITCallInfoChangeEvent(ITCallInfo call)
-        {
-            Call = call;
-        }
-
-        public ITCallInfo Call { get; }
+        public ITCallInfo Call { get; internal set; }
     }
 }

@@ -12,11 +12,14 @@ namespace CylaRio.TAPI
         private ITAddress line = null;
         private int cn = 0;
         private PbxCallEventHandler CallEvent;
+        private ITBasicCallControl call = null;
 
         public TapiClient()
         {
             tapi = new TAPIClass();
             tapi.Initialize();
+            tapi.EventFilter = (int)(TAPI_EVENT.TE_CALLSTATE | TAPI_EVENT.TE_CALLINFOCHANGE);
+            tapi.ITTAPIEventNotification_Event_Event += HandleTapiEvent;
         }
 
         public void Close()
@@ -84,10 +87,16 @@ namespace CylaRio.TAPI
 
             ITBasicCallControl b = (ITBasicCallControl) line.CreateCall(number, 1, 8);
             b.Connect(false);
+            call = b;
         }
 
         public void Drop()
         {
+            if (call != null)
+            {
+                call.Disconnect(DISCONNECT_CODE.DC_NORMAL);
+                call = null;
+            }
         }
 
         public List<string> GetLines()
