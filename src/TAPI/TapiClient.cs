@@ -68,14 +68,14 @@ namespace CylaRio.TAPI
                     ITCallInfoChangeEvent eChange = pEvent as ITCallInfoChangeEvent;
                     string cid = eChange.Call.get_CallInfoLong(CALLINFO_LONG.CIL_CALLID).ToString();
 
-                    string call = eChange.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLERIDNUMBER);
-                    string callName = eChange.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLERIDNAME);
-                    string drop = eChange.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLEDIDNAME);
-                    string dropName = eChange.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLEDIDNUMBER);
+                    string changedCaller = eChange.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLERIDNUMBER);
+                    string changedCallerName = eChange.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLERIDNAME);
+                    string changedCalledName = eChange.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLEDIDNAME);
+                    string changedCalled = eChange.Call.get_CallInfoString(CALLINFO_STRING.CIS_CALLEDIDNUMBER);
 
                     if ("CS_CONNECTED".Equals(eChange.Call.CallState.ToString()))
                     {
-                        CallEvent.Invoke(this, new CallEvent(cid, CallEventState.Connected.ToString(), DateTime.Now, dropName, drop, call, callName));
+                        CallEvent.Invoke(this, new CallEvent(cid, CallEventState.Connected.ToString(), DateTime.Now, changedCalled, changedCalledName, changedCaller, changedCallerName));
                     }
                     break;
             }
