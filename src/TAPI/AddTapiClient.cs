@@ -112,13 +112,13 @@ namespace CylaRio.TAPI
 
         public List<string> GetLines()
         {
-            List<string> liness = new List<string>();
+            List<string> lines = new List<string>();
             foreach (TapiLine current in TapiApp.Lines)
             {
-                liness.Add(current.Name);
+                lines.Add(current.Name);
             }
 
-            return liness;
+            return lines;
         }
 
         public void SetLine(string address)

@@ -10,7 +10,7 @@ namespace CylaRio.TAPI
         private static readonly object classLock = new object();
         private TAPIClass tapi = null;
         private ITAddress line = null;
-        private int cn = 0;
+        private int registration = 0;
         private PbxCallEventHandler CallEvent;
         private ITBasicCallControl call = null;
 
@@ -26,10 +26,10 @@ namespace CylaRio.TAPI
         {
             line = null;
 
-            if (cn != 0) 
+            if (registration != 0) 
             {
-                tapi.UnregisterNotifications(cn);
-                cn = 0;
+                tapi.UnregisterNotifications(registration);
+                registration = 0;
             }
         }
 
@@ -101,13 +101,13 @@ namespace CylaRio.TAPI
 
         public List<string> GetLines()
         {
-            List<string> liness = new List<string>();
+            List<string> lines = new List<string>();
             foreach (ITAddress lineDevice in (tapi.Addresses as ITCollection))
             {
-                liness.Add(lineDevice.AddressName);
+                lines.Add(lineDevice.AddressName);
             }
 
-            return liness;
+            return lines;
         }
 
         public void SetLine(string address)
@@ -115,9 +115,9 @@ namespace CylaRio.TAPI
             if (line != null)
             {
                 line = null;
-                if (cn != 0)
+                if (registration != 0)
                 {
-                    tapi.UnregisterNotifications(cn);
+                    tapi.UnregisterNotifications(registration);
                 }
             }
 
@@ -132,7 +132,7 @@ namespace CylaRio.TAPI
 
             if (line != null)
             {
-                cn = tapi.RegisterCallNotifications(line, true, true, 8, 2);
+                registration = tapi.RegisterCallNotifications(line, true, true, 8, 2);
             }
         }
 
