@@ -94,7 +94,7 @@ namespace TAPI3Lib
 
         public string AddressName { get; }
 
-        public ITCallInfo CreateCall(string destAddress, int addressType, int mediaTypes)
+        public ITBasicCallControl CreateCall(string destAddress, int addressType, int mediaTypes)
         {
             return new ITCallInfo(this, null, null, destAddress);
         }

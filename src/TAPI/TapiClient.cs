@@ -7,7 +7,6 @@ namespace CylaRio.TAPI
 {
     public class TapiClient
     {
-        private static readonly object classLock = new object();
         private TAPIClass tapi = null;
         private ITAddress line = null;
         private int registration = 0;
@@ -85,9 +84,8 @@ namespace CylaRio.TAPI
         {
             if (line == null) return;
 
-            ITBasicCallControl b = (ITBasicCallControl) line.CreateCall(number, 1, 8);
-            b.Connect(false);
-            call = b;
+            call = line.CreateCall(number, 1, 8);
+            call.Connect(false);
         }
 
         public void Drop()
